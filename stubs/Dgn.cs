@@ -1,9 +1,9 @@
 // Stand-in for the CAD host's design-file API (see README.md): a design read from a plain text
 // file, its models and their reference attachments. Only what src/ and the stand-in host call.
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Bentley.DgnPlatformNET.Elements;
 using Bentley.GeometryNET;
 
@@ -18,10 +18,7 @@ namespace Bentley.GeometryNET
             X = x; Y = y; Z = z;
         }
 
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
-        }
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
     }
 }
 
@@ -29,20 +26,11 @@ namespace Bentley.DgnPlatformNET.Elements
 {
     public class DgnAttachment
     {
-        DPoint3d masterOrigin;
+        internal DPoint3d MasterOrigin;
 
-        internal DgnAttachment(string description, DPoint3d origin)
-        {
-            AttachDescription = description;
-            masterOrigin = origin;
-        }
+        public string AttachDescription { get; internal set; }
 
-        public string AttachDescription { get; }
-
-        public void GetMasterOrigin(ref DPoint3d origin)
-        {
-            origin = masterOrigin;
-        }
+        public void GetMasterOrigin(ref DPoint3d origin) => origin = MasterOrigin;
     }
 }
 
@@ -55,75 +43,36 @@ namespace Bentley.DgnPlatformNET
 
         internal DgnFile(string path)
         {
-            foreach (string line in File.ReadAllLines(path))
+            foreach (string[] parts in File.ReadAllLines(path).Select(l => l.Split(',').Select(p => p.Trim()).ToArray()).Where(p => p[0] != ""))
             {
-                string[] parts = line.Split(',');
-                if (parts[0].Trim().Length == 0)
-                {
-                    continue;
-                }
-                DgnModel model = FindModel(parts[0].Trim());
+                DgnModel model = Models.Find(m => m.Name == parts[0]);
                 if (model == null)
                 {
-                    model = new DgnModel(parts[0].Trim());
-                    Models.Add(model);
+                    Models.Add(model = new DgnModel { Name = parts[0] });
                 }
                 if (parts.Length == 5)
                 {
-                    var origin = new DPoint3d(Coordinate(parts[2]), Coordinate(parts[3]), Coordinate(parts[4]));
-                    model.Attachments.Add(new DgnAttachment(parts[1].Trim(), origin));
+                    double[] xyz = parts.Skip(2).Select(p => double.Parse(p, CultureInfo.InvariantCulture)).ToArray();
+                    model.Attachments.Add(new DgnAttachment { AttachDescription = parts[1], MasterOrigin = new DPoint3d(xyz[0], xyz[1], xyz[2]) });
                 }
                 else if (parts.Length != 1)
                 {
-                    throw new InvalidDataException("Expected model,description,x,y,z or a model name: " + line);
+                    throw new InvalidDataException("Expected model,description,x,y,z or a model name: " + string.Join(",", parts));
                 }
             }
-        }
-
-        internal DgnModel FindModel(string name)
-        {
-            return Models.Find(m => m.Name == name);
-        }
-
-        static double Coordinate(string text)
-        {
-            return double.Parse(text, CultureInfo.InvariantCulture);
         }
     }
 
     public class DgnModel
     {
-        internal readonly string Name;
+        internal string Name;
         internal readonly List<DgnAttachment> Attachments = new List<DgnAttachment>();
 
-        internal DgnModel(string name)
-        {
-            Name = name;
-        }
-
-        public DgnAttachmentCollection GetDgnAttachments()
-        {
-            return new DgnAttachmentCollection(Attachments);
-        }
+        public DgnAttachmentCollection GetDgnAttachments() => new DgnAttachmentCollection(Attachments);
     }
 
-    public class DgnAttachmentCollection : IEnumerable<DgnAttachment>
+    public class DgnAttachmentCollection : List<DgnAttachment>
     {
-        readonly List<DgnAttachment> attachments;
-
-        internal DgnAttachmentCollection(List<DgnAttachment> list)
-        {
-            attachments = new List<DgnAttachment>(list);
-        }
-
-        public IEnumerator<DgnAttachment> GetEnumerator()
-        {
-            return attachments.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
+        internal DgnAttachmentCollection(IEnumerable<DgnAttachment> attachments) : base(attachments) { }
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the CAD host's platform API (see README.md): the add-in base class and its
-// loading, the session with its active design, model and view, key-ins, and the host's form
-// adapter. Only what src/ and the stand-in host call.
+// Stand-in for the CAD host's platform API (see README.md): the add-in base class and its loading,
+// the session with its active design, model and view, key-ins, and the host's form adapter.
+// Only what src/ and the stand-in host call.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,14 +15,11 @@ using Bentley.ResourceManagement;
 namespace Bentley.ResourceManagement
 {
     /// <summary>An owner whose lifetime a window can be tied to.</summary>
-    public interface IMatchLifetime
-    {
-    }
+    public interface IMatchLifetime { }
 }
 
 namespace Bentley.MstnPlatformNET
 {
-    [AttributeUsage(AttributeTargets.Class)]
     public class AddInAttribute : Attribute
     {
         public string MdlTaskID { get; set; }
@@ -31,29 +28,24 @@ namespace Bentley.MstnPlatformNET
     public abstract class AddIn : IMatchLifetime
     {
         static readonly List<AddIn> loaded = new List<AddIn>();
-        readonly List<KeyValuePair<string, MethodInfo>> keyinHandlers = new List<KeyValuePair<string, MethodInfo>>();
+        readonly Dictionary<string, MethodInfo> keyins = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
         string taskId;
 
-        protected AddIn(IntPtr mdlDesc)
-        {
-        }
+        protected AddIn(IntPtr mdlDesc) { }
 
         public delegate void ReloadEventHandler(AddIn sender, ReloadEventArgs eventArgs);
         public delegate void UnloadedEventHandler(AddIn sender, UnloadedEventArgs eventArgs);
         public delegate void ModelChangedEventHandler(AddIn sender, ModelChangedEventArgs eventArgs);
-
-        public event ReloadEventHandler ReloadEvent;
+        public event ReloadEventHandler ReloadEvent { add { } remove { } }
         public event UnloadedEventHandler UnloadedEvent;
         public event ModelChangedEventHandler ModelChangedEvent;
 
         protected abstract int Run(string[] commandLine);
 
-        protected virtual void OnUnloading(UnloadingEventArgs eventArgs)
-        {
-        }
+        protected virtual void OnUnloading(UnloadingEventArgs eventArgs) { }
 
-        /// <summary>mdl load: creates the add-in class the assembly marks with this task ID and runs it.</summary>
-        internal static void Load(string taskId, string[] commandLine)
+        /// <summary>mdl load: creates the class the assembly marks with this task ID, reads its key-in table and runs it.</summary>
+        internal static void Load(string taskId)
         {
             if (loaded.Exists(a => a.taskId == taskId))
             {
@@ -64,21 +56,16 @@ namespace Bentley.MstnPlatformNET
             Type type = assembly.GetTypes().First(t => t.GetCustomAttribute<AddInAttribute>()?.MdlTaskID == taskId);
             var addIn = (AddIn)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { IntPtr.Zero }, null);
             addIn.taskId = taskId;
-            // The key-in table is the assembly's embedded commands.xml: each KeyinHandler names the
-            // static method that runs its key-in.
             string table = assembly.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith("commands.xml"));
-            if (table != null)
+            foreach (XElement handler in table == null ? new XElement[0] : XDocument.Load(assembly.GetManifestResourceStream(table)).Descendants("KeyinHandler"))
             {
-                foreach (XElement handler in XDocument.Load(assembly.GetManifestResourceStream(table)).Descendants("KeyinHandler"))
-                {
-                    string function = (string)handler.Attribute("Function");
-                    int dot = function.LastIndexOf('.');
-                    MethodInfo method = assembly.GetType(function.Substring(0, dot), true).GetMethod(function.Substring(dot + 1), BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-                    addIn.keyinHandlers.Add(new KeyValuePair<string, MethodInfo>((string)handler.Attribute("Keyin"), method));
-                }
+                string function = (string)handler.Attribute("Function");
+                int dot = function.LastIndexOf('.');
+                addIn.keyins[(string)handler.Attribute("Keyin")] = assembly.GetType(function.Substring(0, dot), true)
+                    .GetMethod(function.Substring(dot + 1), BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             }
             loaded.Add(addIn);
-            addIn.Run(commandLine);
+            addIn.Run(new string[0]);
         }
 
         /// <summary>mdl unload: tells the add-in, then closes the forms attached to it.</summary>
@@ -96,56 +83,33 @@ namespace Bentley.MstnPlatformNET
             Adapter.CloseAttached(addIn);
         }
 
-        /// <summary>Runs a key-in from a loaded add-in's table with the rest of the text; false if none has it.</summary>
-        internal static bool RunKeyin(string keyin)
+        /// <summary>Runs a loaded add-in's key-in, the first word, with the rest of the text; false if none has it.</summary>
+        internal static bool RunKeyin(string keyword, string rest)
         {
-            foreach (AddIn addIn in loaded.ToArray())
-            {
-                foreach (KeyValuePair<string, MethodInfo> handler in addIn.keyinHandlers)
-                {
-                    if (Session.TakeWords(keyin, handler.Key, out string rest))
-                    {
-                        handler.Value.Invoke(null, new object[] { rest });
-                        return true;
-                    }
-                }
-            }
-            return false;
+            AddIn addIn = loaded.Find(a => a.keyins.ContainsKey(keyword));
+            addIn?.keyins[keyword].Invoke(null, new object[] { rest });
+            return addIn != null;
         }
 
         internal static void RaiseModelChanged(ModelChangedEventArgs.ChangeType change)
         {
             foreach (AddIn addIn in loaded.ToArray())
             {
-                addIn.ModelChangedEvent?.Invoke(addIn, new ModelChangedEventArgs(change));
+                addIn.ModelChangedEvent?.Invoke(addIn, new ModelChangedEventArgs { Change = change });
             }
         }
 
-        public class ReloadEventArgs : EventArgs
-        {
-        }
+        public class ReloadEventArgs : EventArgs { }
 
-        public class UnloadedEventArgs : EventArgs
-        {
-        }
+        public class UnloadedEventArgs : EventArgs { }
 
-        public class UnloadingEventArgs : EventArgs
-        {
-        }
+        public class UnloadingEventArgs : EventArgs { }
 
         public class ModelChangedEventArgs : EventArgs
         {
-            public enum ChangeType
-            {
-                Active,
-            }
+            public enum ChangeType { Active }
 
-            internal ModelChangedEventArgs(ChangeType change)
-            {
-                Change = change;
-            }
-
-            public ChangeType Change { get; }
+            public ChangeType Change { get; internal set; }
         }
     }
 
@@ -157,20 +121,11 @@ namespace Bentley.MstnPlatformNET
 
         public static Session Instance { get; } = new Session();
 
-        public static Viewport GetActiveViewport()
-        {
-            return activeViewport;
-        }
+        public static Viewport GetActiveViewport() => activeViewport;
 
-        public DgnFile GetActiveDgnFile()
-        {
-            return activeFile;
-        }
+        public DgnFile GetActiveDgnFile() => activeFile;
 
-        public DgnModel GetActiveDgnModel()
-        {
-            return activeModel;
-        }
+        public DgnModel GetActiveDgnModel() => activeModel;
 
         /// <summary>Opens a design file; its first model becomes active in a new view.</summary>
         public void OpenDesign(string path)
@@ -180,42 +135,35 @@ namespace Bentley.MstnPlatformNET
             activeViewport = new Viewport();
         }
 
-        /// <summary>Runs a key-in as the host's key-in field does; one the host does not handle is printed.</summary>
+        /// <summary>Runs a key-in as the host's key-in field does; one that nothing handles is printed.</summary>
         public void Keyin(string keyin)
         {
-            keyin = keyin.Trim();
-            if (TakeWords(keyin, "mdl load", out string rest))
+            string[] words = keyin.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            string command = string.Join(" ", words.Take(2)).ToLowerInvariant();
+            string name = words.Length == 3 ? words[2].Trim() : "";
+            if (command == "mdl load")
             {
-                string[] words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                AddIn.Load(words[0], words.Skip(1).ToArray());
+                AddIn.Load(name);
             }
-            else if (TakeWords(keyin, "mdl unload", out rest))
+            else if (command == "mdl unload")
             {
-                AddIn.Unload(rest);
+                AddIn.Unload(name);
             }
-            else if (TakeWords(keyin, "model active", out rest))
+            else if (command == "model active")
             {
-                DgnModel model = activeFile?.FindModel(rest);
+                DgnModel model = activeFile.Models.Find(m => m.Name == name);
                 if (model == null)
                 {
-                    Console.WriteLine("No model named " + rest);
+                    Console.WriteLine("No model named " + name);
                     return;
                 }
                 activeModel = model;
                 AddIn.RaiseModelChanged(AddIn.ModelChangedEventArgs.ChangeType.Active);
             }
-            else if (!AddIn.RunKeyin(keyin))
+            else if (words.Length == 0 || !AddIn.RunKeyin(words[0], keyin.Trim().Substring(words[0].Length).Trim()))
             {
                 Console.WriteLine("Key-in: " + keyin);
             }
-        }
-
-        /// <summary>True when the key-in starts with these words, case ignored; rest is the text after them.</summary>
-        internal static bool TakeWords(string keyin, string words, out string rest)
-        {
-            rest = keyin.Length > words.Length ? keyin.Substring(words.Length).Trim() : "";
-            return keyin.StartsWith(words, StringComparison.OrdinalIgnoreCase)
-                && (keyin.Length == words.Length || keyin[words.Length] == ' ');
         }
     }
 
@@ -246,24 +194,15 @@ namespace Bentley.MstnPlatformNET.WinForms
         public void AttachAsTopLevelForm(IMatchLifetime owner, bool keepLocation)
         {
             this.owner = owner;
-            if (!attached.Contains(this))
-            {
-                attached.Add(this);
-            }
+            attached.Remove(this);
+            attached.Add(this);
         }
 
-        public void DetachFromMicroStation()
-        {
-            attached.Remove(this);
-            owner = null;
-        }
+        public void DetachFromMicroStation() => attached.Remove(this);
 
         internal static void CloseAttached(IMatchLifetime owner)
         {
-            foreach (Adapter form in attached.FindAll(a => a.owner == owner))
-            {
-                form.Close();
-            }
+            attached.FindAll(a => a.owner == owner).ForEach(a => a.Close());
         }
     }
 }
