@@ -150,9 +150,9 @@ namespace ORD.Utilities
 
         private void btnPreviousSection_Click(object sender, EventArgs e)
         {
-            if (cboStation.Items.Count > 0 && cboStation.SelectedIndex != 0)
+            if (cboStation.Items.Count > 0 && cboStation.SelectedIndex > 0)
             {
-                // Guarded by the != 0 check; without it, stepping back from -1 (no selection) or 0
+                // Guarded by the > 0 check; without it, stepping back from -1 (no selection) or 0
                 // would raise an out-of-range error.
                 cboStation.SelectedIndex -= 1;
             }
