@@ -36,6 +36,7 @@ namespace Bentley.MstnPlatformNET
         public delegate void ReloadEventHandler(AddIn sender, ReloadEventArgs eventArgs);
         public delegate void UnloadedEventHandler(AddIn sender, UnloadedEventArgs eventArgs);
         public delegate void ModelChangedEventHandler(AddIn sender, ModelChangedEventArgs eventArgs);
+        // The stand-in never reloads an add-in, so it keeps no reload handlers.
         public event ReloadEventHandler ReloadEvent { add { } remove { } }
         public event UnloadedEventHandler UnloadedEvent;
         public event ModelChangedEventHandler ModelChangedEvent;
@@ -169,16 +170,16 @@ namespace Bentley.MstnPlatformNET
 
     public class Viewport
     {
-        public DPoint3d Center { get; private set; }
+        double extent = 100;
 
-        public double Extent { get; private set; } = 100;
+        public DPoint3d Center { get; private set; }
 
         /// <summary>Centres the view on the point, its extent scaled by the factor.</summary>
         public void Zoom(DPoint3d newCenter, double factor, bool normalize)
         {
             Center = newCenter;
-            Extent *= factor;
-            Console.WriteLine("View centred on " + Center + ", extent " + Extent);
+            extent *= factor;
+            Console.WriteLine("View centred on " + Center + ", extent " + extent);
         }
     }
 }
