@@ -139,7 +139,8 @@ namespace Bentley.MstnPlatformNET
         /// <summary>Runs a key-in as the host's key-in field does; one that nothing handles is printed.</summary>
         public void Keyin(string keyin)
         {
-            string[] words = keyin.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            keyin = keyin.Trim();
+            string[] words = keyin.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             string command = string.Join(" ", words.Take(2)).ToLowerInvariant();
             string name = words.Length == 3 ? words[2].Trim() : "";
             if (command == "mdl load")
@@ -161,7 +162,7 @@ namespace Bentley.MstnPlatformNET
                 activeModel = model;
                 AddIn.RaiseModelChanged(AddIn.ModelChangedEventArgs.ChangeType.Active);
             }
-            else if (words.Length == 0 || !AddIn.RunKeyin(words[0], keyin.Trim().Substring(words[0].Length).Trim()))
+            else if (words.Length == 0 || !AddIn.RunKeyin(words[0], keyin.Substring(words[0].Length).Trim()))
             {
                 Console.WriteLine("Key-in: " + keyin);
             }
