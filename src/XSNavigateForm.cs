@@ -125,9 +125,9 @@ namespace ORD.Utilities
 
         private void cboStation_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // Lookup is by text, not index: if two attachments share a description, the first
-            // one's origin is always used.
-            XSPort xsPort = m_xsPortList.Find(xs => xs.Station == cboStation.Text);
+            // Lookup is by index, not text, so attachments that share a description each keep
+            // their own origin; with nothing selected (index -1) there is nothing to zoom to.
+            XSPort xsPort = cboStation.SelectedIndex >= 0 ? m_xsPortList[cboStation.SelectedIndex] : null;
             if (xsPort != null)
             {
                 var viewport = Session.GetActiveViewport();
