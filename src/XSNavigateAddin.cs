@@ -18,10 +18,11 @@ namespace ORD.Utilities
         {
             XSNavigateAddIn.Addin = this;
         }
-        /// <summary>    /// AddIn run.    /// 
-        /// </summary>    
-        /// <param name="commandLine">Optional argument passed via key-in.</param>    
-        /// <returns></returns>    
+        /// <summary>
+        /// AddIn run.
+        /// </summary>
+        /// <param name="commandLine">Optional argument passed via key-in.</param>
+        /// <returns></returns>
         protected override int Run(string[] commandLine)
         {
             // These handlers are attached on every Run call, so running the add-in again adds a
@@ -32,15 +33,17 @@ namespace ORD.Utilities
             SetAppPath();
             return 0;
         }
-        /// <summary>    /// AddIn reload event.    /// 
-        /// </summary>    
-        /// <param name="sender"></param>    
-        /// <param name="eventArgs"></param>    
+        /// <summary>
+        /// AddIn reload event.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="eventArgs"></param>
         void XSNavigate_ReloadEvent(AddIn sender, ReloadEventArgs eventArgs) { }
-        /// <summary>    /// AddIn unload event.    /// 
-        /// </summary>    
-        /// <param name="sender"></param>    
-        /// <param name="eventArgs"></param>    
+        /// <summary>
+        /// AddIn unload event.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="eventArgs"></param>
         void XSNavigate_UnloadedEvent(AddIn sender, UnloadedEventArgs eventArgs) { }
 
         public static DgnFile ActiveDgnFile()
