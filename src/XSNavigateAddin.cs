@@ -60,8 +60,8 @@ namespace ORD.Utilities
         }
         private static void SetAppPath()
         {
-            string codeBaseValue = ""; System.Reflection.AssemblyName assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
-            codeBaseValue = assemblyName.CodeBase.Substring(8);
+            System.Reflection.AssemblyName assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
+            string codeBaseValue = assemblyName.CodeBase.Substring(8);
             AppPath = System.IO.Path.GetDirectoryName(codeBaseValue);
         }
         private static System.Resources.ResourceManager resourceManager
