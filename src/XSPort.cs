@@ -20,19 +20,19 @@ namespace ORD.Utilities
         /// DPoint3d is a struct, so reading Origin returns a copy; changing that copy leaves the
         /// stored origin unchanged.
         /// </summary>
-        public DPoint3d Origin { get => @_origin; set => @_origin = value; }
-        public string Station { get => @_station; set => @_station = value; }
+        public DPoint3d Origin { get => _origin; set => _origin = value; }
+        public string Station { get => _station; set => _station = value; }
 
         public XSPort()
         {
-            @_origin = new DPoint3d();
-            @_station = "";
+            _origin = new DPoint3d();
+            _station = "";
         }
 
         public XSPort(DPoint3d NewOriginPoint, string NewStation)
         {
-            @_origin = NewOriginPoint;
-            @_station = NewStation;
+            _origin = NewOriginPoint;
+            _station = NewStation;
         }
     }
 
