@@ -57,7 +57,7 @@ namespace ORD.Utilities
 
         #region - Mainform Events -
 
-        private void XSNavigateFormForm_Shown(object sender, EventArgs e)
+        private void XSNavigateForm_Shown(object sender, EventArgs e)
         {
             Version ver = Assembly.GetExecutingAssembly().GetName().Version;
             string strAssemblyVersion = ver.Major.ToString("00") + "." + ver.Minor.ToString("00") + "." + ver.Build.ToString("00");
@@ -297,7 +297,7 @@ namespace ORD.Utilities
             this.ShowInTaskbar = false;
             this.Text = "Navigate Cross Sections - v";
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.XSNavigateForm_FormClosed);
-            this.Shown += new System.EventHandler(this.XSNavigateFormForm_Shown);
+            this.Shown += new System.EventHandler(this.XSNavigateForm_Shown);
             this.ResumeLayout(false);
 
         }
