@@ -87,11 +87,11 @@ namespace ORD.Utilities
 
         #region - Subroutines and Functions -
 
-        private void ModelChangedHandler(AddIn ActiveAddIn, AddIn.ModelChangedEventArgs EventArgs)
+        private void ModelChangedHandler(AddIn sender, AddIn.ModelChangedEventArgs eventArgs)
         {
             // Only a change of active model alters the attachment list; other model changes are
             // ignored.
-            if (EventArgs.Change == AddIn.ModelChangedEventArgs.ChangeType.Active)
+            if (eventArgs.Change == AddIn.ModelChangedEventArgs.ChangeType.Active)
             {
                 RefreshXSPortList();
             }
