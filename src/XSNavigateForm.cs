@@ -38,15 +38,14 @@ namespace ORD.Utilities
         {
             // Reuse the open dialog; a new one is made only when none exists or the previous one
             // was disposed on close.
-            if (!(mainDialog != null && !mainDialog.IsDisposed))
+            if (mainDialog == null || mainDialog.IsDisposed)
             {
                 mainDialog = new XSNavigateForm();
             }
-            else { }
 
             // Attaching to the add-in ties the dialog's lifetime to it, so the platform closes it
             // when the add-in unloads.
-            mainDialog.AttachAsTopLevelForm((Bentley.ResourceManagement.IMatchLifetime)addIn, false);
+            mainDialog.AttachAsTopLevelForm(addIn, false);
 
             XSNavigateAddIn.ActiveForm = mainDialog;
 
